@@ -228,7 +228,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
         void OnUploadCertificateFileBrowseButtonClick(object sender, RoutedEventArgs e)
         {
             var openFileDialog = new OpenFileDialog();
-            openFileDialog.Filter = Resources.Strings.CertFileFilter;
+            openFileDialog.Filter = NationalInstruments.SoftFrontPanel.Resources.Strings.CertFileFilter;
 
             if (openFileDialog.ShowDialog() == true)
             {
@@ -239,7 +239,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
         void OnUploadKeyFileBrowseButtonClick(object sender, RoutedEventArgs e)
         {
             var openFileDialog = new OpenFileDialog();
-            openFileDialog.Filter = Resources.Strings.KeyFileFilter;
+            openFileDialog.Filter = NationalInstruments.SoftFrontPanel.Resources.Strings.KeyFileFilter;
 
             if (openFileDialog.ShowDialog() == true)
             {
