@@ -117,6 +117,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
                 this.certificates.CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnCertificatesCollectionChanged);
                 // Passes this window as the user state; completion arrives through
                 // GetCertificatesCompleted, possibly off the UI thread.
+                this.IsSearching = true;
                 this.certificateManager.GetCertificatesAsync(this);
             }
         }
@@ -172,6 +173,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
             }
 
             // Re-read the certificate list.
+            this.IsSearching = true;
             this.certificateManager.GetCertificatesAsync(this);
         }
 
@@ -189,6 +191,8 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
         /// </summary>
         private void GetCertificatesCompleted(object sender, Certificates.GetCertificatesCompletedEventArgs e)
         {
+            this.IsSearching = false;
+
             // Check for an error.
             if (e.Error != null)
             {
@@ -312,6 +316,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
             // any upload attempt or cancel.
             uploadCertificateWindow.ShowDialog();
 
+            this.IsSearching = true;
             this.certificateManager.GetCertificatesAsync(this);
 
             // Set after the fetch is started; the fetch completes asynchronously and its items are
