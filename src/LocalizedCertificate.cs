@@ -53,7 +53,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
 
                 // Unknown types log an assertion and show an empty string instead of throwing
                 // during binding.
-                Core.Log.Assert(NoErrorId, true, "Invalid Certificate Type");
+                Core.Log.Assert(NoErrorId, false, "Invalid Certificate Type");
                 return String.Empty;
             }
         }
