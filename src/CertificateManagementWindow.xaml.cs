@@ -115,9 +115,9 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
                 this.certificateManager.GetCertificatesCompleted += new NationalInstruments.Config.Certificates.GetCertificatesCompletedEventHandler(this.GetCertificatesCompleted);
                 this.certificateManager.RemoveCertificateCompleted += new NationalInstruments.Config.Certificates.RemoveCertificateCompletedEventHandler(this.RemoveCertificateCompleted);
                 this.certificates.CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnCertificatesCollectionChanged);
+                this.IsSearching = true;
                 // Passes this window as the user state; completion arrives through
                 // GetCertificatesCompleted, possibly off the UI thread.
-                this.IsSearching = true;
                 this.certificateManager.GetCertificatesAsync(this);
             }
         }
