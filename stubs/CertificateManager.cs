@@ -118,7 +118,7 @@ namespace NationalInstruments.Config.Certificates
                 using (X509Certificate2 stored = X509CertificateLoader.LoadCertificateFromFile(file.FullName))
                 {
                     CertificateType type =
-                        File.Exists(this.PathOf(name) + KeyExtension) ? CertificateType.ClientCertificate :
+                        File.Exists(Path.ChangeExtension(file.FullName, KeyExtension)) ? CertificateType.ClientCertificate :
                         stored.Subject == stored.Issuer ? CertificateType.TrustedRootCert :
                         CertificateType.IntermediateCa;
                     string description = string.Format(
