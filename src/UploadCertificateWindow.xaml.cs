@@ -213,6 +213,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
             this.PrivateKeyFile = null;
             this.PrivateKeyPassword = String.Empty;
             this.IsUploadingPrivateKey = false;
+            this.IsUploading = false;
         }
 
         #region Private Methods
@@ -264,6 +265,9 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
             {
                 return;
             }
+
+            // Disables Upload and Cancel until UploadCertificateCompleted arrives.
+            this.IsUploading = true;
 
             byte[] certificateContent;
             // Stays empty unless a key is uploaded; the no-key call passes null instead.
