@@ -224,7 +224,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
         }
         #endregion Private Methods
 
-        #region UI Metods
+        #region UI Methods
 
         void OnUploadCertificateFileBrowseButtonClick(object sender, RoutedEventArgs e)
         {
