@@ -112,8 +112,8 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
                 // to the same collection, so setting this twice runs
                 // OnCertificatesCollectionChanged twice per change.
                 this.certificateManager = new Certificates.CertificateManager(deviceUri);
-                this.certificateManager.GetCertificatesCompleted += new NationalInstruments.Config.Certificates.GetCertificatesCompletedEventHandler(this.GetCertificatesCompleted);
-                this.certificateManager.RemoveCertificateCompleted += new NationalInstruments.Config.Certificates.RemoveCertificateCompletedEventHandler(this.RemoveCertificateCompleted);
+                this.certificateManager.GetCertificatesCompleted += new Certificates.GetCertificatesCompletedEventHandler(this.GetCertificatesCompleted);
+                this.certificateManager.RemoveCertificateCompleted += new Certificates.RemoveCertificateCompletedEventHandler(this.RemoveCertificateCompleted);
                 this.certificates.CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnCertificatesCollectionChanged);
                 this.IsSearching = true;
                 // Passes this window as the user state; completion arrives through

@@ -101,7 +101,7 @@ namespace NationalInstruments.SoftFrontPanel.Certificates
 
                 this.certificateManager = new Certificates.CertificateManager(deviceUri);
                 this.certificateManager.UploadCertificateCompleted +=
-                    new NationalInstruments.Config.Certificates.UploadCertificateCompletedEventHandler(this.UploadCertificateCompleted);
+                    new Certificates.UploadCertificateCompletedEventHandler(this.UploadCertificateCompleted);
             }
         }
 
